@@ -280,12 +280,11 @@ namespace ValleTia.InstructionTemplates
 			if (this.comboBoxRoutine.Items.Count == 0)
 			{
 				ValleTia.GUISupport.ShellTaskDialog.ShowInfoMessage(InstructionTemplateStrings.MESSAGE_UNABLE_TO_CREATE_INSTRUCTION_DESCRIPTION);
-				// Create stays disabled even if a later refill finds items, since nothing here
-				// sets it back to enabled.
 				this.buttonCreate.Enabled = false;
 			}
 			else
 			{
+				this.buttonCreate.Enabled = true;
 				this.comboBoxRoutine.SelectedIndex = 0;
 			}
 		}

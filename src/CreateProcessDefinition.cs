@@ -366,7 +366,7 @@ namespace ValleTia.InstructionTemplates
 			
 			if (circularMoveInstructionTemplate != null)
 			{
-				instructionTemplateNode = new TreeNodeEx(circularMoveInstructionTemplate.Name, "JointMoveInstructionTemplate");
+				instructionTemplateNode = new TreeNodeEx(circularMoveInstructionTemplate.Name, "CircularMoveInstructionTemplate");
 				instructionTemplateNode.Tag = circularMoveInstructionTemplate;
 				processTemplateNode.Nodes.Add(instructionTemplateNode);
 				this.m_TreeViewInstructionTemplate.SelectedNode = instructionTemplateNode;

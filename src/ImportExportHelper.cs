@@ -6,7 +6,6 @@ using System.Text;
 using System.Xml;
 using ValleTia.GUISupport;
 using System.IO;
-using ABB.Robotics.RobotStudio.Project;
 using RobotStudio.Services.RobApi;
 
 namespace ValleTia.InstructionTemplates

@@ -1,5 +1,4 @@
 using ABB.Robotics.RobotStudio;
-using ABB.Robotics.RobotStudio.Project;
 using ABB.Robotics.RobotStudio.Stations;
 using RobotStudio.API.Internal;
 using System;

@@ -1,16 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using ABB.Robotics.Math;
 using ABB.Robotics.RobotStudio;
 using ABB.Robotics.RobotStudio.Diagnostics;
 using ABB.Robotics.RobotStudio.Environment;
-using ABB.Robotics.RobotStudio.UIBricks;
 using ABB.Robotics.RobotStudio.Stations;
 using ABB.Robotics.RobotStudio.Stations.Forms;
-using ABB.Robotics.RobotStudio.PlugIns;
 using ValleTia.GUISupport;
-using ValleTia.GUISupport.Dialogs;
 
 namespace ValleTia.InstructionTemplates
 {
@@ -127,7 +123,7 @@ namespace ValleTia.InstructionTemplates
                     if (parentControl != null)
                     {
                         parentControl.InstructionDescriptions.Remove(actionInstructionDescription);
-                        m_TreeViewInstructionTemplate.Nodes.Remove(m_TreeViewInstructionTemplate.SelectedNode);
+                        m_TreeViewInstructionTemplate.SelectedNode.Remove();
                     }
 
                     // Each region returns after handling its own tag type, so only one branch runs
@@ -144,7 +140,7 @@ namespace ValleTia.InstructionTemplates
                     if (parent != null)
                     {
                         parent.InstructionTemplates.Remove(instructionTemplate);
-                        m_TreeViewInstructionTemplate.Nodes.Remove(m_TreeViewInstructionTemplate.SelectedNode);
+                        m_TreeViewInstructionTemplate.SelectedNode.Remove();
                     }
 
                     return;
@@ -176,7 +172,7 @@ namespace ValleTia.InstructionTemplates
                     }
                     RsTask parent = moveInstructionDescription.Parent as RsTask;
                     parent.InstructionDescriptions.Remove(moveInstructionDescription);
-                    m_TreeViewInstructionTemplate.Nodes.Remove(m_TreeViewInstructionTemplate.SelectedNode);
+                    m_TreeViewInstructionTemplate.SelectedNode.Remove();
                     return;
                 }
                 #endregion
@@ -192,7 +188,7 @@ namespace ValleTia.InstructionTemplates
 
                     RsTask parent = processDefinition.Parent as RsTask;
                     parent.ProcessDefinitions.Remove(processDefinition);
-                    m_TreeViewInstructionTemplate.Nodes.Remove(selectedNode);
+                    selectedNode.Remove();
                     return;
                 }
                 #endregion
@@ -212,7 +208,7 @@ namespace ValleTia.InstructionTemplates
                             RsProcessDefinition parentProcessNode = treeNode.Tag as RsProcessDefinition;
                             RsTask parent = parentProcessNode.Parent as RsTask;
                             parent.ProcessDefinitions.Remove(parentProcessNode);
-                            m_TreeViewInstructionTemplate.Nodes.Remove(treeNode);
+                            treeNode.Remove();
                         }
                     }
                 }
@@ -616,7 +612,7 @@ namespace ValleTia.InstructionTemplates
                 if (parent != null)
                 {
                     parent.ProcessTemplates.Remove(temp);
-                    m_TreeViewInstructionTemplate.Nodes.Remove(processTemplateNode);
+                    processTemplateNode.Remove();
                 }
             }
         }
