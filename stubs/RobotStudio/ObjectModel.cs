@@ -274,6 +274,10 @@ namespace ABB.Robotics.RobotStudio.Stations
         Metrics
     }
 
+    /// <summary>
+    /// Each value has two or three names; in this order Mono's ToString gives None, Execution, Via,
+    /// Reference and Pattern.
+    /// </summary>
     public enum RsPointType
     {
         None = 0,
@@ -282,8 +286,8 @@ namespace ABB.Robotics.RobotStudio.Stations
         Instructed = 1,
         Via = 2,
         Cicrcular = 2,
-        Reference = 3,
         Calibrated = 3,
+        Reference = 3,
         Pattern = 4,
         Exact = 4
     }
