@@ -626,6 +626,7 @@ namespace ValleTia.InstructionTemplates
                 // for the new description.
                 CreateInstructionDescription createInstructionDescription = new CreateInstructionDescription(m_task, m_TreeViewInstructionTemplate, m_NodeActionInstructions, m_NodeMoveInstructionsDescriptions, m_NodeProcessDefinitions, descriptionType);
                 createInstructionDescription.ShowDialog();
+                ValueListDirty = true;
                 m_TreeViewInstructionTemplate.Update();
             }
         }
