@@ -19,7 +19,17 @@ namespace HostExample
         private static void Main()
         {
             Application.EnableVisualStyles();
+            CreateStation();
+            ValleTia.InstructionTemplates.Main.AddinMain();
+            Application.Run(UIEnvironment.MainWindow);
+        }
 
+        /// <summary>
+        /// The active station, its running controller IRC5_1 and that controller's task T_ROB1,
+        /// which is returned.
+        /// </summary>
+        internal static RsTask CreateStation()
+        {
             Station station = new Station();
             station.Name = "Station";
             RsIrc5Controller controller = new RsIrc5Controller("IRC5_1");
@@ -54,9 +64,7 @@ namespace HostExample
             rapid.Add(new RobSymbolParameter(Module + "SetGun/Pressure", "num", true, RobSymbolTransferMode.Readable, 2, 0));
             rapid.Add(new RobSymbol(Module + "WaitProcess", RobSymbolType.Routine));
             rapid.Add(new RobSymbolParameter(Module + "WaitProcess/Time", "num", true, RobSymbolTransferMode.Readable, 1, 0));
-
-            ValleTia.InstructionTemplates.Main.AddinMain();
-            Application.Run(UIEnvironment.MainWindow);
+            return task;
         }
 
         /// <summary>

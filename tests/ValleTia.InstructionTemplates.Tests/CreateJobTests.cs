@@ -7,6 +7,7 @@ using ABB.Robotics.RobotStudio.Stations;
 using Infragistics.Win;
 using Infragistics.Win.UltraWinGrid;
 using Xunit;
+using static ValleTia.InstructionTemplates.Tests.Host;
 
 namespace ValleTia.InstructionTemplates.Tests
 {
@@ -151,14 +152,14 @@ namespace ValleTia.InstructionTemplates.Tests
             {
                 TreeView tree = Tree(control);
                 UltraGrid grid = Find<UltraGrid>(control, "ultraGridInstructionTemplates");
-                using (new Dialogs(form => Dialogs.Find<Button>(form, "buttonCreate").PerformClick()))
+                using (new Dialogs(form => Find<Button>(form, "buttonCreate").PerformClick()))
                 {
                     Click(tree, Node(tree, Actions), InstructionTemplateStrings.MENU_CREATE_ACTION_INSTRUCTION_DESCRIPTION);
                 }
                 using (new Dialogs(form =>
                 {
-                    Dialogs.Find<TextBox>(form, "textBoxActionInstructionTemplateName").Text = "Gun1";
-                    Dialogs.Find<Button>(form, "buttonCreate").PerformClick();
+                    Find<TextBox>(form, "textBoxActionInstructionTemplateName").Text = "Gun1";
+                    Find<Button>(form, "buttonCreate").PerformClick();
                 }))
                 {
                     Click(tree, Node(tree, Actions, "SetGun"), InstructionTemplateStrings.MENU_CREATE_INSTRUCTION_TEMPLATE);
@@ -182,9 +183,9 @@ namespace ValleTia.InstructionTemplates.Tests
                 string[] listed = null;
                 using (Dialogs dialogs = new Dialogs(form =>
                 {
-                    listed = Items(Dialogs.Find<ComboBox>(form, "comboBoxRoutine"));
-                    Dialogs.Find<TextBox>(form, "textBoxInformationText").Text = "Waits";
-                    Dialogs.Find<Button>(form, "buttonCreate").PerformClick();
+                    listed = Items(Find<ComboBox>(form, "comboBoxRoutine"));
+                    Find<TextBox>(form, "textBoxInformationText").Text = "Waits";
+                    Find<Button>(form, "buttonCreate").PerformClick();
                 }))
                 {
                     Click(tree, actions, InstructionTemplateStrings.MENU_CREATE_ACTION_INSTRUCTION_DESCRIPTION);
@@ -200,7 +201,7 @@ namespace ValleTia.InstructionTemplates.Tests
                 bool createEnabled = true;
                 using (Dialogs dialogs = new Dialogs(form =>
                 {
-                    createEnabled = Dialogs.Find<Button>(form, "buttonCreate").Enabled;
+                    createEnabled = Find<Button>(form, "buttonCreate").Enabled;
                     form.Close();
                 }))
                 {
@@ -231,11 +232,11 @@ namespace ValleTia.InstructionTemplates.Tests
                 string[] listed = null;
                 using (Dialogs dialogs = new Dialogs(form =>
                 {
-                    Button create = Dialogs.Find<Button>(form, "buttonCreate");
+                    Button create = Find<Button>(form, "buttonCreate");
                     enabledBefore = create.Enabled;
-                    Dialogs.Find<CheckBox>(form, "checkBoxShowActionAndMoveInstructionDescriptions").Checked = true;
+                    Find<CheckBox>(form, "checkBoxShowActionAndMoveInstructionDescriptions").Checked = true;
                     enabledAfter = create.Enabled;
-                    listed = Items(Dialogs.Find<ComboBox>(form, "comboBoxRoutine"));
+                    listed = Items(Find<ComboBox>(form, "comboBoxRoutine"));
                     create.PerformClick();
                 }))
                 {
@@ -244,9 +245,9 @@ namespace ValleTia.InstructionTemplates.Tests
                 }
                 Assert.False(enabledBefore);
                 Assert.True(enabledAfter);
-                Assert.Equal(new[] { "MoveC_Process", "MoveJ_Process", "MoveL_Process" }, listed);
-                Assert.Contains(task.InstructionDescriptions, d => d.Name == "MoveC_Process" && d is RsActionInstructionDescription);
-                Assert.Equal("MoveC_Process", Node(tree, Actions).Nodes.Cast<TreeNode>().Last().Text);
+                Assert.Equal(new[] { "MoveAbsJ_Process", "MoveC_Process", "MoveJ_Process", "MoveL_Process" }, listed);
+                Assert.Contains(task.InstructionDescriptions, d => d.Name == "MoveAbsJ_Process" && d is RsActionInstructionDescription);
+                Assert.Equal("MoveAbsJ_Process", Node(tree, Actions).Nodes.Cast<TreeNode>().Last().Text);
             }
         }
 
@@ -260,17 +261,17 @@ namespace ValleTia.InstructionTemplates.Tests
                 string[] listed = null;
                 using (Dialogs dialogs = new Dialogs(form =>
                 {
-                    ComboBox routines = Dialogs.Find<ComboBox>(form, "comboBoxRoutine");
+                    ComboBox routines = Find<ComboBox>(form, "comboBoxRoutine");
                     listed = Items(routines);
-                    routines.SelectedIndex = 0;
-                    Dialogs.Find<ComboBox>(form, "comboBoxMotionType").SelectedItem = MotionType.Circular;
-                    Dialogs.Find<CheckBox>(form, "checkBoxBrush").Checked = true;
-                    Dialogs.Find<Button>(form, "buttonCreate").PerformClick();
+                    routines.SelectedIndex = 1;
+                    Find<ComboBox>(form, "comboBoxMotionType").SelectedItem = MotionType.Circular;
+                    Find<CheckBox>(form, "checkBoxBrush").Checked = true;
+                    Find<Button>(form, "buttonCreate").PerformClick();
                 }))
                 {
                     Click(tree, Node(tree, Moves, MoveDescriptions), InstructionTemplateStrings.MENU_CREATE_MOVE_INSTRUCTION_DESCRIPTION);
                 }
-                Assert.Equal(new[] { "MoveC_Process", "MoveJ_Process", "MoveL_Process" }, listed);
+                Assert.Equal(new[] { "MoveAbsJ_Process", "MoveC_Process", "MoveJ_Process", "MoveL_Process" }, listed);
                 RsMoveInstructionDescription moveC = (RsMoveInstructionDescription)task.InstructionDescriptions.Single();
                 Assert.Equal("MoveC_Process", moveC.Name);
                 Assert.Equal(MotionType.Circular, moveC.MotionType);
@@ -298,8 +299,8 @@ namespace ValleTia.InstructionTemplates.Tests
                 List<bool> enabled = new List<bool>();
                 using (Dialogs dialogs = new Dialogs(form =>
                 {
-                    TextBox name = Dialogs.Find<TextBox>(form, "textBoxActionInstructionTemplateName");
-                    Button create = Dialogs.Find<Button>(form, "buttonCreate");
+                    TextBox name = Find<TextBox>(form, "textBoxActionInstructionTemplateName");
+                    Button create = Find<Button>(form, "buttonCreate");
                     foreach (string text in new[] { "Gun Off", "GunOn", "", "GunOff" })
                     {
                         name.Text = text;
@@ -342,14 +343,14 @@ namespace ValleTia.InstructionTemplates.Tests
                 List<bool> enabled = new List<bool>();
                 using (Dialogs dialogs = new Dialogs(form =>
                 {
-                    CheckedListBox list = Dialogs.Find<CheckedListBox>(form, "checkedListBoxInstructionDescriptions");
-                    TextBox definitionName = Dialogs.Find<TextBox>(form, "textBoxProcessDefinitionName");
-                    Button create = Dialogs.Find<Button>(form, "buttonCreate");
+                    CheckedListBox list = Find<CheckedListBox>(form, "checkedListBoxInstructionDescriptions");
+                    TextBox definitionName = Find<TextBox>(form, "textBoxProcessDefinitionName");
+                    Button create = Find<Button>(form, "buttonCreate");
                     for (int i = 0; i < list.Items.Count; i++)
                     {
                         list.SetItemChecked(i, true);
                     }
-                    Dialogs.Find<TextBox>(form, "textBoxProcessTemplateName").Text = "Weld1";
+                    Find<TextBox>(form, "textBoxProcessTemplateName").Text = "Weld1";
                     foreach (string text in new[] { "Glue", "Weld" })
                     {
                         definitionName.Text = text;
@@ -386,11 +387,11 @@ namespace ValleTia.InstructionTemplates.Tests
                 TreeView tree = Tree(control);
                 using (Dialogs dialogs = new Dialogs(form =>
                 {
-                    CheckedListBox list = Dialogs.Find<CheckedListBox>(form, "checkedListBoxInstructionDescriptions");
+                    CheckedListBox list = Find<CheckedListBox>(form, "checkedListBoxInstructionDescriptions");
                     list.SetItemChecked(list.Items.Cast<RsInstructionDescription>().ToList().FindIndex(d => d.Name == "MoveC_Process"), true);
-                    Dialogs.Find<TextBox>(form, "textBoxProcessDefinitionName").Text = "Arc";
-                    Dialogs.Find<TextBox>(form, "textBoxProcessTemplateName").Text = "Arc1";
-                    Dialogs.Find<Button>(form, "buttonCreate").PerformClick();
+                    Find<TextBox>(form, "textBoxProcessDefinitionName").Text = "Arc";
+                    Find<TextBox>(form, "textBoxProcessTemplateName").Text = "Arc1";
+                    Find<Button>(form, "buttonCreate").PerformClick();
                 }))
                 {
                     Click(tree, Node(tree, Moves, Processes), InstructionTemplateStrings.MENU_CREATE_PROCESS_DEFINITION);
@@ -419,8 +420,8 @@ namespace ValleTia.InstructionTemplates.Tests
                 List<bool> enabled = new List<bool>();
                 using (Dialogs dialogs = new Dialogs(form =>
                 {
-                    TextBox name = Dialogs.Find<TextBox>(form, "textBoxProcessTemplateName");
-                    Button create = Dialogs.Find<Button>(form, "buttonCreate");
+                    TextBox name = Find<TextBox>(form, "textBoxProcessTemplateName");
+                    Button create = Find<Button>(form, "buttonCreate");
                     foreach (string text in new[] { "Glue1", "Glue-2", "Glue2" })
                     {
                         name.Text = text;
@@ -522,24 +523,6 @@ namespace ValleTia.InstructionTemplates.Tests
         private static RsInstructionParameter Parameter(RsInstructionDescription description, string name)
         {
             return description.InstructionParameterGroups.SelectMany(g => g.InstructionParameters).Single(p => p.Name == name);
-        }
-
-        private static InstructionTemplatesControl Open(RsTask task)
-        {
-            // Mono's tree raises AfterSelect only once it has a handle.
-            InstructionTemplatesControl control = new InstructionTemplatesControl(task);
-            control.CreateControl();
-            return control;
-        }
-
-        private static T Find<T>(Control control, string name) where T : Control
-        {
-            return (T)control.Controls.Find(name, true).Single();
-        }
-
-        private static TreeView Tree(InstructionTemplatesControl control)
-        {
-            return Find<TreeView>(control, "treeViewInstructionTemplate");
         }
 
         /// <summary>

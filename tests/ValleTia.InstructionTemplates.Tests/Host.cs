@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using ABB.Robotics.RobotStudio;
+using ABB.Robotics.RobotStudio.Environment;
 using ABB.Robotics.RobotStudio.Stations;
 using RobotStudio.Services.RobApi;
 using Xunit;
@@ -12,73 +13,52 @@ using Xunit;
 namespace ValleTia.InstructionTemplates.Tests
 {
     /// <summary>
-    /// The host's part, as examples/HostExample does it: a station with a running controller, its
-    /// task T_ROB1, declarations and RAPID routines.
+    /// The host's part: the station of examples/HostExample, and what the tests add to it.
     /// </summary>
     internal static class Host
     {
-        private const string Module = "/RAPID/T_ROB1/Module1/";
-
         internal static RsTask CreateStation()
         {
-            Station station = new Station();
-            RsIrc5Controller controller = new RsIrc5Controller("IRC5_1");
-            controller.SystemState = SystemState.Start;
-            station.Irc5Controllers.Add(controller);
-            RsTask task = new RsTask("T_ROB1");
-            controller.Tasks.Add(task);
-            station.DefaultTask = task;
-            station.ActiveTask = task;
-            Project.ActiveProject = station;
-
-            task.DataDeclarations.Add(new RsToolData("tool0"));
-            task.DataDeclarations.Add(new RsToolData("tGun"));
-            task.DataDeclarations.Add(new RsWorkObject("wobj0"));
-            task.DataDeclarations.Add(new RsGenericDataDeclaration("v1000", "speeddata", "[1000,500,5000,1000]"));
-            task.DataDeclarations.Add(new RsGenericDataDeclaration("v200", "speeddata", "[200,500,5000,1000]"));
-            task.DataDeclarations.Add(new RsGenericDataDeclaration("z10", "zonedata", "[FALSE,10,15,1.5,0.15,1.5,0.15]"));
-            task.DataDeclarations.Add(new RsGenericDataDeclaration("fine", "zonedata", "[TRUE,0,0,0,0,0,0]"));
-
-            AddMoveRoutine(controller, "MoveL_Process", "ToPoint");
-            AddMoveRoutine(controller, "MoveJ_Process", "ToPoint");
-            AddMoveRoutine(controller, "MoveC_Process", "CirPoint", "ToPoint");
-            AddRoutine(controller, "SetGun",
-                new RobSymbolParameter(Module + "SetGun/On", "switch", false, RobSymbolTransferMode.Readable, 1, 1),
-                new RobSymbolParameter(Module + "SetGun/Off", "switch", false, RobSymbolTransferMode.Readable, 1, 2),
-                new RobSymbolParameter(Module + "SetGun/Pressure", "num", true, RobSymbolTransferMode.Readable, 2, 0));
-            AddRoutine(controller, "WaitProcess",
-                new RobSymbolParameter(Module + "WaitProcess/Time", "num", true, RobSymbolTransferMode.Readable, 1, 0));
-            return task;
+            return HostExample.Program.CreateStation();
         }
 
-        internal static RobRapid Rapid(RsTask task)
+        /// <summary>
+        /// The control on the task, as the window holds it; Mono's tree raises AfterSelect only
+        /// once it has a handle.
+        /// </summary>
+        internal static InstructionTemplatesControl Open(RsTask task)
         {
-            return ((RobControllerConnection)((RsIrc5Controller)task.Parent).ControllerConnection.RobConnection).Rapid;
+            InstructionTemplatesControl control = new InstructionTemplatesControl(task);
+            control.CreateControl();
+            return control;
+        }
+
+        internal static T Find<T>(Control control, string name) where T : Control
+        {
+            return (T)control.Controls.Find(name, true).Single();
+        }
+
+        internal static TreeView Tree(Control control)
+        {
+            return Find<TreeView>(control, "treeViewInstructionTemplate");
+        }
+
+        /// <summary>
+        /// The lines of the host window's output list.
+        /// </summary>
+        internal static List<string> Output()
+        {
+            return Find<ListBox>(UIEnvironment.MainWindow, "output").Items.Cast<string>().ToList();
         }
 
         internal static void AddRoutine(RsIrc5Controller controller, string name, params RobSymbolParameter[] parameters)
         {
             RobRapid rapid = ((RobControllerConnection)controller.ControllerConnection.RobConnection).Rapid;
-            rapid.Add(new RobSymbol(Module + name, RobSymbolType.Routine));
+            rapid.Add(new RobSymbol("/RAPID/T_ROB1/Module1/" + name, RobSymbolType.Routine));
             foreach (RobSymbolParameter parameter in parameters)
             {
                 rapid.Add(parameter);
             }
-        }
-
-        private static void AddMoveRoutine(RsIrc5Controller controller, string name, params string[] targets)
-        {
-            string routine = Module + name;
-            List<RobSymbolParameter> parameters = new List<RobSymbolParameter>();
-            foreach (string target in targets)
-            {
-                parameters.Add(new RobSymbolParameter(routine + "/" + target, "robtarget", true, RobSymbolTransferMode.Readable, parameters.Count + 1, 0));
-            }
-            parameters.Add(new RobSymbolParameter(routine + "/Speed", "speeddata", true, RobSymbolTransferMode.Readable, parameters.Count + 1, 0));
-            parameters.Add(new RobSymbolParameter(routine + "/Zone", "zonedata", true, RobSymbolTransferMode.Readable, parameters.Count + 1, 0));
-            parameters.Add(new RobSymbolParameter(routine + "/Tool", "tooldata", true, RobSymbolTransferMode.Settable, parameters.Count + 1, 0));
-            parameters.Add(new RobSymbolParameter(routine + "/WObj", "wobjdata", false, RobSymbolTransferMode.Readable, parameters.Count + 1, 0));
-            AddRoutine(controller, name, parameters.ToArray());
         }
     }
 
@@ -114,11 +94,6 @@ namespace ValleTia.InstructionTemplates.Tests
         public void Dispose()
         {
             Application.Idle -= Application_Idle;
-        }
-
-        internal static T Find<T>(Form form, string name) where T : Control
-        {
-            return (T)form.Controls.Find(name, true).Single();
         }
 
         private void Application_Idle(object sender, EventArgs e)

@@ -9,6 +9,7 @@ using ABB.Robotics.RobotStudio.Environment;
 using ABB.Robotics.RobotStudio.Stations;
 using Infragistics.Win.UltraWinGrid;
 using Xunit;
+using static ValleTia.InstructionTemplates.Tests.Host;
 using S = ValleTia.InstructionTemplates.InstructionTemplateStrings;
 
 namespace ValleTia.InstructionTemplates.Tests
@@ -249,24 +250,6 @@ namespace ValleTia.InstructionTemplates.Tests
             Assert.DoesNotContain(window, UIEnvironment.Windows);
         }
 
-        private static InstructionTemplatesControl Open(RsTask task)
-        {
-            // Mono's tree raises AfterSelect only once it has a handle.
-            InstructionTemplatesControl control = new InstructionTemplatesControl(task);
-            control.CreateControl();
-            return control;
-        }
-
-        private static TreeView Tree(Control control)
-        {
-            return Find<TreeView>(control, "treeViewInstructionTemplate");
-        }
-
-        private static T Find<T>(Control control, string name) where T : Control
-        {
-            return (T)control.Controls.Find(name, true).Single();
-        }
-
         private static TreeNode Group(TreeView tree, string text)
         {
             return tree.Nodes.Find(text, true).Single();
@@ -275,11 +258,6 @@ namespace ValleTia.InstructionTemplates.Tests
         private static TreeNode Node<T>(TreeView tree, string name)
         {
             return tree.Nodes.Find(name, true).Single(node => node.Tag is T);
-        }
-
-        private static List<string> Output()
-        {
-            return Find<ListBox>(UIEnvironment.MainWindow, "output").Items.Cast<string>().ToList();
         }
 
         private static void AssertMark(TreeNode node, string imageKey, string toolTipText)

@@ -10,6 +10,7 @@ using ABB.Robotics.RobotStudio.Stations;
 using Infragistics.Win.UltraWinGrid;
 using RobotStudio.Services.RobApi;
 using Xunit;
+using static ValleTia.InstructionTemplates.Tests.Host;
 
 namespace ValleTia.InstructionTemplates.Tests
 {
@@ -95,7 +96,6 @@ namespace ValleTia.InstructionTemplates.Tests
         public void ApiControllerHelper_ClassifiesMoveAndActionRoutines()
         {
             RsTask task = Host.CreateStation();
-            AddRoutine(task, "MoveAbsJ_P", "ToJoint:jointtarget", "Tool:tooldata");
             AddRoutine(task, "MoveNoWobj", "ToPoint:robtarget", "Tool:tooldata");
             AddRoutine(task, "MoveNoTool", "ToPoint:robtarget", "WObj:wobjdata?");
             AddRoutine(task, "MoveOptTool", "ToPoint:robtarget", "Tool:tooldata?", "WObj:wobjdata");
@@ -106,7 +106,7 @@ namespace ValleTia.InstructionTemplates.Tests
             RsMoveInstructionDescription[] moves;
             RsActionInstructionDescription[] actions;
             ApiControllerHelper.GetInstructionDescriptions(task, out moves, out actions, false, new string[0]);
-            Assert.Equal(new[] { "MoveAbsJ_P", "MoveC_Process", "MoveExtJ", "MoveJ_Process", "MoveL_Process" }, moves.Select(m => m.Name));
+            Assert.Equal(new[] { "MoveAbsJ_Process", "MoveC_Process", "MoveExtJ", "MoveJ_Process", "MoveL_Process" }, moves.Select(m => m.Name));
             Assert.Equal(new[] { "JointOpt", "MoveNoTool", "MoveNoWobj", "MoveOptTool", "MovePoints", "SetGun", "WaitProcess" },
                 actions.Select(a => a.Name));
 
@@ -608,21 +608,5 @@ namespace ValleTia.InstructionTemplates.Tests
             return targets.Split(';', '|').Select(p => (RsPointType)Enum.Parse(typeof(RsPointType), p.Split(':')[1])).ToArray();
         }
 
-        private static InstructionTemplatesControl Open(RsTask task)
-        {
-            InstructionTemplatesControl control = new InstructionTemplatesControl(task);
-            control.CreateControl();
-            return control;
-        }
-
-        private static T Find<T>(Control control, string name) where T : Control
-        {
-            return (T)control.Controls.Find(name, true).Single();
-        }
-
-        private static ListBox.ObjectCollection Output()
-        {
-            return ((ListBox)UIEnvironment.MainWindow.Controls.Find("output", true).Single()).Items;
-        }
     }
 }
