@@ -541,6 +541,7 @@ namespace ValleTia.InstructionTemplates
         {
             // Nodes are cleared first so that rebuilding does not add a second copy of the tree.
             treeViewInstructionTemplate.Nodes.Clear();
+            m_treeHelper.ValueListDirty = true;
             m_treeHelper.SetStartDataToTree();
         }
 

@@ -159,6 +159,9 @@ namespace ValleTia.InstructionTemplates.Tests
                 Assert.Equal("Wait1", ((RsActionInstructionDescription)task.InstructionDescriptions.Single()).InstructionTemplates.Single().Name);
                 Assert.Equal("Wait1", Node<RsActionInstructionDescription>(tree, "WaitProcess").Nodes.Cast<TreeNode>().Single().Text);
                 Assert.Equal(new[] { S.IMPORT_SUCCESS, S.TEMPLATES_VALID }, Output().Skip(seen));
+                // The grid offers the imported description's value lists.
+                tree.SelectedNode = Node<RsInstructionTemplate>(tree, "Wait1");
+                Assert.NotNull(Find<UltraGrid>(control, "ultraGridInstructionTemplates").Rows[0].Cells["Value"].ValueList);
 
                 seen = Output().Count;
                 using (Dialogs dialogs = new Dialogs(ChooseFile(Path.Combine(folder, "Broken.xml"))))
