@@ -232,11 +232,8 @@ namespace ABB.Robotics.RobotStudio.Environment
 
         public DocumentWindow(string id)
         {
-            Id = id;
             DefaultTabVisibility = true;
         }
-
-        public string Id { get; private set; }
 
         public bool DefaultTabVisibility { get; set; }
 
