@@ -465,24 +465,50 @@ namespace ABB.Robotics.RobotStudio.Stations.Forms
     }
 
     /// <summary>
-    /// The host's open dialog, shown as the framework's own.
+    /// The host's file dialogs, shown as the framework's own.
     /// </summary>
-    public class ExtendedOpenFileDialog
+    public abstract class ExtendedFileDialog
     {
-        private readonly OpenFileDialog m_Dialog = new OpenFileDialog();
+        private readonly FileDialog m_Dialog;
+
+        protected ExtendedFileDialog(FileDialog dialog)
+        {
+            m_Dialog = dialog;
+        }
 
         public FileDialogPlace[] Places { get; set; }
-
-        public string InitialDirectory
-        {
-            get { return m_Dialog.InitialDirectory; }
-            set { m_Dialog.InitialDirectory = value; }
-        }
 
         public string Filter
         {
             get { return m_Dialog.Filter; }
             set { m_Dialog.Filter = value; }
+        }
+
+        public DialogResult ShowDialog(IntPtr owner)
+        {
+            return m_Dialog.ShowDialog(Control.FromHandle(owner));
+        }
+    }
+
+    public class ExtendedOpenFileDialog : ExtendedFileDialog
+    {
+        private readonly OpenFileDialog m_Dialog;
+
+        public ExtendedOpenFileDialog()
+            : this(new OpenFileDialog())
+        {
+        }
+
+        private ExtendedOpenFileDialog(OpenFileDialog dialog)
+            : base(dialog)
+        {
+            m_Dialog = dialog;
+        }
+
+        public string InitialDirectory
+        {
+            get { return m_Dialog.InitialDirectory; }
+            set { m_Dialog.InitialDirectory = value; }
         }
 
         public bool MultiSelect
@@ -495,26 +521,21 @@ namespace ABB.Robotics.RobotStudio.Stations.Forms
         {
             get { return m_Dialog.FileNames; }
         }
-
-        public DialogResult ShowDialog(IntPtr owner)
-        {
-            return m_Dialog.ShowDialog(Control.FromHandle(owner));
-        }
     }
 
-    /// <summary>
-    /// The host's save dialog, shown as the framework's own.
-    /// </summary>
-    public class ExtendedSaveFileDialog
+    public class ExtendedSaveFileDialog : ExtendedFileDialog
     {
-        private readonly SaveFileDialog m_Dialog = new SaveFileDialog();
+        private readonly SaveFileDialog m_Dialog;
 
-        public FileDialogPlace[] Places { get; set; }
-
-        public string Filter
+        public ExtendedSaveFileDialog()
+            : this(new SaveFileDialog())
         {
-            get { return m_Dialog.Filter; }
-            set { m_Dialog.Filter = value; }
+        }
+
+        private ExtendedSaveFileDialog(SaveFileDialog dialog)
+            : base(dialog)
+        {
+            m_Dialog = dialog;
         }
 
         public string DefaultExt
@@ -527,11 +548,6 @@ namespace ABB.Robotics.RobotStudio.Stations.Forms
         {
             get { return m_Dialog.FileName; }
             set { m_Dialog.FileName = value; }
-        }
-
-        public DialogResult ShowDialog(IntPtr owner)
-        {
-            return m_Dialog.ShowDialog(Control.FromHandle(owner));
         }
     }
 }
