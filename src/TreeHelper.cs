@@ -245,9 +245,8 @@ namespace ValleTia.InstructionTemplates
             // tree.
             bool canDeletion = false;
 
-            // When the tree has focus, SelectedNode must not be null, because its Tag is read with
-            // no check.
-            if (m_TreeViewInstructionTemplate.Focused == true)
+            // With no selected node there is nothing to delete.
+            if (m_TreeViewInstructionTemplate.Focused == true && m_TreeViewInstructionTemplate.SelectedNode != null)
             {
                 RsActionInstructionDescription actionInstructionDescription = m_TreeViewInstructionTemplate.SelectedNode.Tag as RsActionInstructionDescription;
                 if (actionInstructionDescription != null)
