@@ -390,6 +390,11 @@ namespace ABB.Robotics.RobotStudio.Environment
 
         internal void HideDocument(DocumentWindow window)
         {
+            // Mono's tab control throws when the page that holds the focus is removed.
+            if (window.TabPage.ContainsFocus)
+            {
+                m_Output.Focus();
+            }
             m_Documents.TabPages.Remove(window.TabPage);
         }
 
