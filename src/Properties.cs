@@ -183,8 +183,8 @@ namespace ValleTia.InstructionTemplates
         private void CheckUserInput()
         {
             // Starts disabled, and only a passing branch re-enables it. The name must pass the
-            // sign and length check, be unique among descriptions of the same type in the parent
-            // task, and be a valid RAPID name.
+            // sign and length check, be the description's own name or unique among descriptions of
+            // the same type in the parent task, and be a valid RAPID name.
             this.buttonOK.Enabled = false;
             string newName = this.textBoxName.Text;
             if (NamingManager.ValidSignsAndLength(newName))
@@ -193,7 +193,7 @@ namespace ValleTia.InstructionTemplates
                 if (null != actionDescription)
                 {
                     RsTask parent = actionDescription.Parent as RsTask;
-                    if (NamingManager.UniqueName(parent, typeof(RsActionInstructionDescription), newName) && RsTask.IsValidRapidName(newName))
+                    if ((newName == actionDescription.Name || NamingManager.UniqueName(parent, typeof(RsActionInstructionDescription), newName)) && RsTask.IsValidRapidName(newName))
                     {
                         this.buttonOK.Enabled = true;
                     }
@@ -203,7 +203,7 @@ namespace ValleTia.InstructionTemplates
                 if (null != moveDescription)
                 {
                     RsTask parent = moveDescription.Parent as RsTask;
-                    if (NamingManager.UniqueName(parent, typeof(RsMoveInstructionDescription), newName) && RsTask.IsValidRapidName(newName))
+                    if ((newName == moveDescription.Name || NamingManager.UniqueName(parent, typeof(RsMoveInstructionDescription), newName)) && RsTask.IsValidRapidName(newName))
                     {
                         this.buttonOK.Enabled = true;
                     }
