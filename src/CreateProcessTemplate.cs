@@ -174,6 +174,7 @@ namespace ValleTia.InstructionTemplates
 				// before its tree node is created.
 				RsProcessTemplate newProcessTemplate = new RsProcessTemplate(moveAbsJInstructionTemplate, moveLInstructionTemplate, moveCInstructionTemplate);
 				newProcessTemplate.Name = processTemplateName;
+				newProcessTemplate.ActiveMotionType = selectedProcessTemplate.ActiveMotionType;
                 m_SelectedProcessDefinition.ProcessTemplates.Add(newProcessTemplate);
 
 				//Treeview is updated
