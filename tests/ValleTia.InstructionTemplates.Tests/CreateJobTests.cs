@@ -434,6 +434,8 @@ namespace ValleTia.InstructionTemplates.Tests
                 }
                 Assert.Equal(new[] { false, false, true }, enabled);
                 Assert.Equal(new[] { "Glue1", "Glue2" }, glue.ProcessTemplates.Select(p => p.Name));
+                // Issue 14: the copy keeps the default motion type.
+                Assert.Equal(MotionType.Joint, glue.ProcessTemplates[1].ActiveMotionType);
                 RsInstructionTemplate original = glue.ProcessTemplates[0].GetTemplate(MotionType.Linear);
                 RsInstructionTemplate copy = glue.ProcessTemplates[1].GetTemplate(MotionType.Linear);
                 Assert.NotSame(original, copy);
@@ -496,6 +498,7 @@ namespace ValleTia.InstructionTemplates.Tests
             glue.Name = "Glue";
             RsProcessTemplate glue1 = new RsProcessTemplate(templates[0], templates[1], templates[2]);
             glue1.Name = "Glue1";
+            glue1.ActiveMotionType = MotionType.Joint;
             glue.ProcessTemplates.Add(glue1);
             task.ProcessDefinitions.Add(glue);
             return task;

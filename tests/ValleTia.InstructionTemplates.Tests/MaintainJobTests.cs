@@ -58,9 +58,13 @@ namespace ValleTia.InstructionTemplates.Tests
             RsPathProcedure path = new RsPathProcedure("Path_10");
             path.Instructions.Add(new RsInstruction("SetGun"));
             task.PathProcedures.Add(path);
-            using (InstructionTemplatesControl control = Open(task))
+            // In the host's window, shown, so that the tree can have the focus.
+            InstructionTemplatesWindow window = new InstructionTemplatesWindow((Station)Project.ActiveProject);
+            UIEnvironment.Windows.Add(window);
+            UIEnvironment.MainWindow.Show();
+            try
             {
-                TreeView tree = Tree(control);
+                TreeView tree = Tree(window.Control);
                 Menu(tree, Group(tree, S.NODE_ACTION_INSTRUCTIONS), S.MENU_CREATE_ACTION_INSTRUCTION_DESCRIPTION, Fill("comboBoxRoutine", "SetGun", "buttonCreate"));
                 AddMoveDescription(tree, "MoveL_Process", "Linear");
                 AddProcessDefinition(tree, "Glue", "GlueT", "MoveL_Process");
@@ -70,10 +74,13 @@ namespace ValleTia.InstructionTemplates.Tests
                 Assert.Equal(new[] { S.MESSAGE_NOT_ALLOWED_TO_DELETE_INSTRUCTION_USED_DESCRIPTION }, messages);
                 Assert.Single(Group(tree, S.NODE_ACTION_INSTRUCTIONS).Nodes);
 
-                // The definition's last process template: the definition goes with it.
+                // The definition's last process template: the definition goes with it. Issue 11:
+                // no node is left selected in the focused tree, and the host asks for EditDelete.
+                Assert.True(tree.Focus());
                 Menu(tree, Node<RsProcessTemplate>(tree, "GlueT"), S.MENU_DELETE);
                 Assert.Empty(task.ProcessDefinitions);
                 Assert.Empty(Group(tree, S.NODE_PROCESS_DEFINITIONS).Nodes);
+                Assert.False(CommandBarButton.FromID("EditDelete").UpdateUI());
 
                 // Issue 7: the node leaves the tree, not only the object the task.
                 int seen = Output().Count;
@@ -81,6 +88,11 @@ namespace ValleTia.InstructionTemplates.Tests
                 Assert.Equal(new[] { "SetGun" }, task.InstructionDescriptions.Select(d => d.Name));
                 Assert.Empty(Group(tree, S.NODE_MOVE_INSTRUCTION_DESCRIPTIONS).Nodes);
                 Assert.Equal(new[] { S.TEMPLATES_VALID }, Output().Skip(seen));
+            }
+            finally
+            {
+                window.Close();
+                UIEnvironment.MainWindow.Hide();
             }
         }
 
@@ -102,6 +114,11 @@ namespace ValleTia.InstructionTemplates.Tests
                 Assert.Equal("MoveL_Glue", task.ProcessDefinitions[0].ProcessTemplates[0].GetTemplate(MotionType.Linear).Name);
                 Assert.Equal("MoveL_Glue", Node<RsMoveInstructionDescription>(tree, "MoveL_Glue").Text);
                 Assert.Equal("MoveL_Glue", Node<RsInstructionTemplate>(tree, "MoveL_Glue").Text);
+
+                // Issue 13: with the name kept, the information text and brush are saved.
+                Menu(tree, Node<RsMoveInstructionDescription>(tree, "MoveL_Glue"), S.MENU_PROPERTIES,
+                    Fill("textBoxInformationText", "Wide bead", "checkBoxBrush", "False", "buttonOK"));
+                Assert.Equal(new object[] { "MoveL_Glue", "Wide bead", false }, new object[] { description.Name, description.InformationText, description.UseBrush });
             }
         }
 
@@ -248,8 +265,13 @@ namespace ValleTia.InstructionTemplates.Tests
             Assert.Equal("Task: T_ROB2", window.Caption);
             Assert.Equal("Task: IRC5_1:T_ROB2", Tree(window.Control).Nodes[0].Text);
 
-            // Closing the station closes the window.
+            // Closing the station closes the window, also while its tree has the focus (issue 12).
+            UIEnvironment.MainWindow.Show();
+            tree = Tree(window.Control);
+            tree.SelectedNode = tree.Nodes[0];
+            Assert.True(tree.Focus());
             station.Close();
+            UIEnvironment.MainWindow.Hide();
             Assert.DoesNotContain(window, UIEnvironment.Windows);
         }
 
