@@ -430,10 +430,16 @@ namespace ValleTia.InstructionTemplates
         {
             // A right click selects the node under the mouse first, so the context menu and the
             // grid act on that node and not on the previously selected one. Clicking empty space
-            // sets the selection to null.
+            // sets the selection to null; no AfterSelect follows, so the menu is emptied and Export
+            // disabled here.
             if (e.Button == MouseButtons.Right)
             {
                 treeViewInstructionTemplate.SelectedNode = treeViewInstructionTemplate.GetNodeAt(e.X, e.Y);
+                if (treeViewInstructionTemplate.SelectedNode == null)
+                {
+                    treeViewInstructionTemplate.ContextMenu.MenuItems.Clear();
+                    buttonExportTemplates.Enabled = false;
+                }
             }
         }
 
