@@ -229,6 +229,10 @@ namespace ValleTia.InstructionTemplates
             finally
             {
                 UndoContext.EndUndoStep();
+                // Removing the tree's last node leaves no node selected on Mono, and no AfterSelect
+                // follows; selecting the root refreshes the grid, the menu and Export.
+                if (m_TreeViewInstructionTemplate.SelectedNode == null)
+                    m_TreeViewInstructionTemplate.SelectedNode = m_TreeViewInstructionTemplate.Nodes[0];
             }
         }
 
