@@ -390,10 +390,11 @@ namespace ABB.Robotics.RobotStudio.Environment
 
         internal void HideDocument(DocumentWindow window)
         {
-            // Mono's tab control throws when the page that holds the focus is removed.
-            if (window.TabPage.ContainsFocus)
+            // Mono's tab control throws when the page that holds the window's active control is
+            // removed, even when the focus has left the window.
+            if (window.TabPage.Contains(ActiveControl))
             {
-                m_Output.Focus();
+                ActiveControl = m_Output;
             }
             m_Documents.TabPages.Remove(window.TabPage);
         }
