@@ -68,19 +68,39 @@ namespace ValleTia.InstructionTemplates.Tests
                 Menu(tree, Group(tree, S.NODE_ACTION_INSTRUCTIONS), S.MENU_CREATE_ACTION_INSTRUCTION_DESCRIPTION, Fill("comboBoxRoutine", "SetGun", "buttonCreate"));
                 AddMoveDescription(tree, "MoveL_Process", "Linear");
                 AddProcessDefinition(tree, "Glue", "GlueT", "MoveL_Process");
+                AddProcessDefinition(tree, "Seal", "SealT", "MoveL_Process");
+                Button export = Find<Button>(window.Control, "buttonExportTemplates");
 
                 // SetGun is used by a path instruction: refused with a message, nothing goes.
                 List<string> messages = Menu(tree, Node<RsActionInstructionDescription>(tree, "SetGun"), S.MENU_DELETE);
                 Assert.Equal(new[] { S.MESSAGE_NOT_ALLOWED_TO_DELETE_INSTRUCTION_USED_DESCRIPTION }, messages);
                 Assert.Single(Group(tree, S.NODE_ACTION_INSTRUCTIONS).Nodes);
 
-                // The definition's last process template: the definition goes with it. Issue 11:
-                // no node is left selected in the focused tree, and the host asks for EditDelete.
+                // Issue 17: a right click on empty space below the last node leaves no menu and no
+                // Export. Issue 11: with no node selected in the focused tree, EditDelete is off.
                 Assert.True(tree.Focus());
+                tree.SelectedNode = Node<RsProcessDefinition>(tree, "Seal");
+                typeof(Control).GetMethod("OnMouseDown", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                    .Invoke(tree, new object[] { new MouseEventArgs(MouseButtons.Right, 1, 5, tree.ClientSize.Height - 2, 0) });
+                Assert.Null(tree.SelectedNode);
+                Assert.Empty(tree.ContextMenu.MenuItems);
+                Assert.False(export.Enabled);
+                Assert.False(CommandBarButton.FromID("EditDelete").UpdateUI());
+
+                // The definition's last process template: the definition goes with it.
                 Menu(tree, Node<RsProcessTemplate>(tree, "GlueT"), S.MENU_DELETE);
+                Assert.Equal(new[] { "Seal" }, task.ProcessDefinitions.Select(d => d.Name));
+                Assert.Single(Group(tree, S.NODE_PROCESS_DEFINITIONS).Nodes);
+
+                // Issue 17: deleting the tree's last node leaves a node selected, and Export works.
+                Menu(tree, Node<RsProcessDefinition>(tree, "Seal"), S.MENU_DELETE);
                 Assert.Empty(task.ProcessDefinitions);
                 Assert.Empty(Group(tree, S.NODE_PROCESS_DEFINITIONS).Nodes);
-                Assert.False(CommandBarButton.FromID("EditDelete").UpdateUI());
+                Assert.NotNull(tree.SelectedNode);
+                using (new Dialogs())
+                {
+                    export.PerformClick();
+                }
 
                 // Issue 7: the node leaves the tree, not only the object the task.
                 int seen = Output().Count;
