@@ -973,7 +973,10 @@ namespace ValleTia.InstructionTemplates
     {
       // Only the data source created here is disposed. The grid belongs to the caller. If
       // PopulateGrid has never run, this field is still null.
-      m_UltraDataSourceInstructionTemplates.Dispose();
+      if (m_UltraDataSourceInstructionTemplates != null)
+      {
+        m_UltraDataSourceInstructionTemplates.Dispose();
+      }
     }
   }
 }

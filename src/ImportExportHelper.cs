@@ -468,7 +468,9 @@ namespace ValleTia.InstructionTemplates
             XmlReaderSettings settings = new XmlReaderSettings();
             settings.ValidationType = ValidationType.Schema;
             settings.ValidationEventHandler += new System.Xml.Schema.ValidationEventHandler(settings_ValidationEventHandler);
-            settings.Schemas.Add(null, new XmlTextReader(schemaFilePath));
+            XmlTextReader schemaReader = new XmlTextReader(schemaFilePath);
+            settings.Schemas.Add(null, schemaReader);
+            schemaReader.Close();
 
 
             XmlReader reader = XmlReader.Create(xmlFilePath, settings);
@@ -476,6 +478,7 @@ namespace ValleTia.InstructionTemplates
             // handler may clear it during any Read call.
             m_isValid = true;
             while (reader.Read() && m_isValid) ;
+            reader.Close();
             return m_isValid;
         }
 

@@ -135,7 +135,8 @@ namespace ValleTia.InstructionTemplates
 
     private void OnExecuteCommand(string cmdId)
     {
-      if (cmdId == "EditDelete" && m_InstructionTemplatesCtrl != null)
+      // Every open window gets the command; only the one whose tree can delete acts on it.
+      if (cmdId == "EditDelete" && m_InstructionTemplatesCtrl != null && m_InstructionTemplatesCtrl.CanDeleteSelection())
       {
         m_InstructionTemplatesCtrl.DeleteSelectedNodeInTreeView();
         return;
@@ -175,8 +176,9 @@ namespace ValleTia.InstructionTemplates
     {
       // Only the enabled state is decided here; the checked state is saved and written back so it
       // stays unchanged.
+      // Every open window answers, so one window does not take back another's yes.
       bool check = e.Checked;
-      e.Enabled = OnUpdateCommand(e.Id);
+      e.Enabled = e.Enabled || OnUpdateCommand(e.Id);
       e.Checked = check;
     }
   

@@ -183,7 +183,8 @@ namespace ValleTia.InstructionTemplates
                 {
                     // Each child process template is cleared and removed before the definition is
                     // taken out of the task.
-                    foreach (TreeNode treeNode in selectedNode.Nodes)
+                    // A copy of the nodes is walked, as each one leaves them.
+                    foreach (TreeNode treeNode in new System.Collections.ArrayList(selectedNode.Nodes))
                         DeleteProcessTemplate(treeNode);
 
                     RsTask parent = processDefinition.Parent as RsTask;
@@ -201,7 +202,8 @@ namespace ValleTia.InstructionTemplates
 
                     // After the template is removed, every process definition left with no child
                     // nodes is removed as well, so no definition stays empty.
-                    foreach (TreeNode treeNode in m_NodeProcessDefinitions.Nodes)
+                    // A copy of the nodes is walked, as each removed one leaves them.
+                    foreach (TreeNode treeNode in new System.Collections.ArrayList(m_NodeProcessDefinitions.Nodes))
                     {
                         if (treeNode.Nodes.Count == 0)
                         {

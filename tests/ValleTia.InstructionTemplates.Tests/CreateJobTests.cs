@@ -422,6 +422,8 @@ namespace ValleTia.InstructionTemplates.Tests
                 {
                     TextBox name = Find<TextBox>(form, "textBoxProcessTemplateName");
                     Button create = Find<Button>(form, "buttonCreate");
+                    // Issue 21: Create is off until a name is typed.
+                    enabled.Add(create.Enabled);
                     foreach (string text in new[] { "Glue1", "Glue-2", "Glue2" })
                     {
                         name.Text = text;
@@ -432,7 +434,7 @@ namespace ValleTia.InstructionTemplates.Tests
                 {
                     Click(tree, glueNode, InstructionTemplateStrings.MENU_CREATE_PROCESS_TEMPLATE);
                 }
-                Assert.Equal(new[] { false, false, true }, enabled);
+                Assert.Equal(new[] { false, false, false, true }, enabled);
                 Assert.Equal(new[] { "Glue1", "Glue2" }, glue.ProcessTemplates.Select(p => p.Name));
                 // Issue 14: the copy keeps the default motion type.
                 Assert.Equal(MotionType.Joint, glue.ProcessTemplates[1].ActiveMotionType);

@@ -58,6 +58,8 @@ namespace ValleTia.InstructionTemplates.Tests
             RsPathProcedure path = new RsPathProcedure("Path_10");
             path.Instructions.Add(new RsInstruction("SetGun"));
             task.PathProcedures.Add(path);
+            // A process definition with no process templates, as an export writes and an import reads it.
+            task.ProcessDefinitions.Add(new RsProcessDefinition("", "", "") { Name = "Empty" });
             // In the host's window, shown, so that the tree can have the focus.
             InstructionTemplatesWindow window = new InstructionTemplatesWindow((Station)Project.ActiveProject);
             UIEnvironment.Windows.Add(window);
@@ -87,13 +89,19 @@ namespace ValleTia.InstructionTemplates.Tests
                 Assert.False(export.Enabled);
                 Assert.False(CommandBarButton.FromID("EditDelete").UpdateUI());
 
-                // The definition's last process template: the definition goes with it.
+                // The definition's last process template: the definition goes with it, and so does
+                // Empty, the definition before it (issue 21).
                 Menu(tree, Node<RsProcessTemplate>(tree, "GlueT"), S.MENU_DELETE);
                 Assert.Equal(new[] { "Seal" }, task.ProcessDefinitions.Select(d => d.Name));
                 Assert.Single(Group(tree, S.NODE_PROCESS_DEFINITIONS).Nodes);
 
                 // Issue 17: deleting the tree's last node leaves a node selected, and Export works.
+                // Issue 21: each of its two process templates is removed from it.
+                Menu(tree, Node<RsProcessDefinition>(tree, "Seal"), S.MENU_CREATE_PROCESS_TEMPLATE, Fill("textBoxProcessTemplateName", "SealT2", "buttonCreate"));
+                RsProcessDefinition seal = task.ProcessDefinitions.Single();
+                Assert.Equal(2, seal.ProcessTemplates.Count);
                 Menu(tree, Node<RsProcessDefinition>(tree, "Seal"), S.MENU_DELETE);
+                Assert.Empty(seal.ProcessTemplates);
                 Assert.Empty(task.ProcessDefinitions);
                 Assert.Empty(Group(tree, S.NODE_PROCESS_DEFINITIONS).Nodes);
                 Assert.NotNull(tree.SelectedNode);
@@ -101,6 +109,22 @@ namespace ValleTia.InstructionTemplates.Tests
                 {
                     export.PerformClick();
                 }
+
+                // Issue 21: with a second window's tree focused on SetGun, EditDelete acts in that
+                // window alone: SetGun is refused there, and MoveL_Process, selected here, stays.
+                InstructionTemplatesWindow window2 = new InstructionTemplatesWindow((Station)Project.ActiveProject);
+                UIEnvironment.Windows.Add(window2);
+                tree.SelectedNode = Node<RsMoveInstructionDescription>(tree, "MoveL_Process");
+                TreeView tree2 = Tree(window2.Control);
+                tree2.SelectedNode = Node<RsActionInstructionDescription>(tree2, "SetGun");
+                Assert.True(tree2.Focus());
+                using (Dialogs dialogs = new Dialogs())
+                {
+                    CommandBarButton.FromID("EditDelete").Execute();
+                    Assert.Equal(new[] { S.MESSAGE_NOT_ALLOWED_TO_DELETE_INSTRUCTION_USED_DESCRIPTION }, dialogs.Messages);
+                }
+                window2.Close();
+                Assert.Equal(new[] { "MoveL_Process", "SetGun" }, task.InstructionDescriptions.Select(d => d.Name).OrderBy(n => n));
 
                 // Issue 7: the node leaves the tree, not only the object the task.
                 int seen = Output().Count;
