@@ -165,10 +165,10 @@ namespace ValleTia.InstructionTemplates
       Station station = Project.ActiveProject as Station;
       if (station != null)
       {
-        InstructionTemplatesWindow newsgrView = new InstructionTemplatesWindow(station);
-        newsgrView.DefaultTabVisibility = false;
-        newsgrView.SetTabVisibility("Home", true);
-        UIEnvironment.Windows.Add(newsgrView);
+        InstructionTemplatesWindow instructionTemplatesWindow = new InstructionTemplatesWindow(station);
+        instructionTemplatesWindow.DefaultTabVisibility = false;
+        instructionTemplatesWindow.SetTabVisibility("Home", true);
+        UIEnvironment.Windows.Add(instructionTemplatesWindow);
       }
     }
 
