@@ -41,10 +41,10 @@ namespace ValleTia.InstructionTemplates
                 {
                     // Collects the distinct names of every description in the tree, at any depth,
                     // to pass to GetInstructionDescriptions.
-                    var actionInstructionDescriptionVcNames = mainNode.Nodes.Cast<TreeNode>().Descendants(n => n.Nodes.Cast<TreeNode>()).Where(n => n.Tag is RsInstructionDescription).Select(n => ((RsInstructionDescription) n.Tag).Name).Distinct();
+                    var instructionDescriptionNames = mainNode.Nodes.Cast<TreeNode>().Descendants(n => n.Nodes.Cast<TreeNode>()).Where(n => n.Tag is RsInstructionDescription).Select(n => ((RsInstructionDescription) n.Tag).Name).Distinct();
                     RsMoveInstructionDescription[] moveInstructionDescriptionsVcArr;
                     RsActionInstructionDescription[] actionInstructionDescriptionsVcArr;
-                    ApiControllerHelper.GetInstructionDescriptions(task, out moveInstructionDescriptionsVcArr, out actionInstructionDescriptionsVcArr, false, actionInstructionDescriptionVcNames);
+                    ApiControllerHelper.GetInstructionDescriptions(task, out moveInstructionDescriptionsVcArr, out actionInstructionDescriptionsVcArr, false, instructionDescriptionNames);
                     moveInstructionDescriptionsVc = new Dictionary<string, RsInstructionDescription>(moveInstructionDescriptionsVcArr.Length);
                     foreach (var moveInstructionDescriptionVc in moveInstructionDescriptionsVcArr)
                     {
@@ -188,8 +188,6 @@ namespace ValleTia.InstructionTemplates
                         {
                             if (motionType == MotionType.Logic || motionType == MotionType.Metrics)
                             {
-                                // GetTemplate(MotionType) does not support Logic or Metrics, and
-                                // these have no instruction descriptions, so they are skipped.
                                 continue; // RsProcessTemplate::GetTemplate(MotionType) doesn't support these, and they have no InstructionDescriptions anyway.
                             }
                             var template = processTemplate.GetTemplate(motionType);
@@ -259,8 +257,8 @@ namespace ValleTia.InstructionTemplates
                 if (index <= preIndex)
                     return false;
                 preIndex = index;
-                bool isSerializable;
-                var dataType = GridHelper.GetInstructionArgumentDataType(instructionDescription, argument, out isSerializable);
+                bool isOptional;
+                var dataType = GridHelper.GetInstructionArgumentDataType(instructionDescription, argument, out isOptional);
                 string[] genericValues = genericDeclarations.GetCachedGenericDataDeclarationNames(task, dataType); // Contains names of previously set generic data
                 // A value passes if it names previously set generic data, parses as a literal of
                 // its data type, or matches the initial expression of a generic data declaration
