@@ -107,22 +107,22 @@ namespace ValleTia.InstructionTemplates
                             throw new CommonException(InstructionTemplateStrings.MESSAGE_NOT_ALLOWED_TO_DELETE_INSTRUCTION_USED_DESCRIPTION);
                     }
 
-                    RsInstructionTemplate temp = null;
+                    RsInstructionTemplate instructionTemplateToRemove = null;
                     // Templates are removed one at a time, always at index 0, so the collection is
                     // never enumerated while it changes.
                     while (actionInstructionDescription.InstructionTemplates.Count > 0)
                     {
-                        temp = actionInstructionDescription.InstructionTemplates[0];
-                        actionInstructionDescription.InstructionTemplates.Remove(temp);
+                        instructionTemplateToRemove = actionInstructionDescription.InstructionTemplates[0];
+                        actionInstructionDescription.InstructionTemplates.Remove(instructionTemplateToRemove);
                     }
                     m_TreeViewInstructionTemplate.SelectedNode.Nodes.Clear();
 
                     // If the description has no RsTask parent, its templates are already removed
                     // but the description and its node stay in place.
-                    RsTask parentControl = actionInstructionDescription.Parent as RsTask;
-                    if (parentControl != null)
+                    RsTask parentTask = actionInstructionDescription.Parent as RsTask;
+                    if (parentTask != null)
                     {
-                        parentControl.InstructionDescriptions.Remove(actionInstructionDescription);
+                        parentTask.InstructionDescriptions.Remove(actionInstructionDescription);
                         m_TreeViewInstructionTemplate.SelectedNode.Remove();
                     }
 
@@ -604,19 +604,19 @@ namespace ValleTia.InstructionTemplates
 
         private void DeleteProcessTemplate(TreeNode processTemplateNode)
         {
-            RsProcessTemplate temp = processTemplateNode.Tag as RsProcessTemplate;
-            if (temp != null)
+            RsProcessTemplate processTemplate = processTemplateNode.Tag as RsProcessTemplate;
+            if (processTemplate != null)
             {
                 // All three motion type slots are cleared before the template leaves its
                 // definition, so it holds no instruction templates once removed.
-                temp.SetTemplate(MotionType.Joint, null);
-                temp.SetTemplate(MotionType.Linear, null);
-                temp.SetTemplate(MotionType.Circular, null);
+                processTemplate.SetTemplate(MotionType.Joint, null);
+                processTemplate.SetTemplate(MotionType.Linear, null);
+                processTemplate.SetTemplate(MotionType.Circular, null);
                 processTemplateNode.Nodes.Clear();
-                RsProcessDefinition parent = temp.Parent as RsProcessDefinition;
+                RsProcessDefinition parent = processTemplate.Parent as RsProcessDefinition;
                 if (parent != null)
                 {
-                    parent.ProcessTemplates.Remove(temp);
+                    parent.ProcessTemplates.Remove(processTemplate);
                     processTemplateNode.Remove();
                 }
             }
@@ -645,9 +645,9 @@ namespace ValleTia.InstructionTemplates
             RsInstructionDescription deletedDescription = treeNode.Tag as RsInstructionDescription;
             if (deletedDescription != null)
             {
-                foreach (RsPathProcedure programInstructions in m_task.PathProcedures)
+                foreach (RsPathProcedure pathProcedure in m_task.PathProcedures)
                 {
-                    foreach (RsInstruction instruction in programInstructions.Instructions)
+                    foreach (RsInstruction instruction in pathProcedure.Instructions)
                     {
                         if (instruction.Name == deletedDescription.Name)
                             return true;
@@ -676,9 +676,9 @@ namespace ValleTia.InstructionTemplates
 
                 if (moveDesc != null)
                 {
-                    int targetCount = 0;
-                    int toolDataCount = 0;
-                    int jointTargetCount = 0;
+                    int instructedCount = 0;
+                    int calibratedCount = 0;
+                    int exactCount = 0;
                     string targetType = "";
                     bool theProperMix = false;
 
@@ -691,11 +691,11 @@ namespace ValleTia.InstructionTemplates
                                 // Point types are compared by their string form. Parameters whose
                                 // type is neither robtarget nor jointtarget are not counted.
                                 if (param.PointType.ToString() == RsPointType.Instructed.ToString())
-                                    targetCount = targetCount + 1;
+                                    instructedCount = instructedCount + 1;
                                 if (param.PointType.ToString() == RsPointType.Calibrated.ToString())
-                                    toolDataCount = toolDataCount + 1;
+                                    calibratedCount = calibratedCount + 1;
                                 if (param.PointType.ToString() == RsPointType.Exact.ToString())
-                                    jointTargetCount = jointTargetCount + 1;
+                                    exactCount = exactCount + 1;
 
                                 // Only the type of the last target parameter found is kept, so the
                                 // checks below use that one type.
@@ -704,12 +704,12 @@ namespace ValleTia.InstructionTemplates
                         }
                     }
 
-                    if (targetType == "robtarget" && targetCount == 1 && jointTargetCount == 0)
+                    if (targetType == "robtarget" && instructedCount == 1 && exactCount == 0)
                     {
-                        if (toolDataCount == 0 || toolDataCount == 1 )
+                        if (calibratedCount == 0 || calibratedCount == 1 )
                             theProperMix = true;
                     }
-                    if (targetType == "jointtarget" && targetCount == 0 && jointTargetCount == 1 && toolDataCount == 0)
+                    if (targetType == "jointtarget" && instructedCount == 0 && exactCount == 1 && calibratedCount == 0)
                     {
                         theProperMix = true;
                     }
