@@ -350,7 +350,7 @@ namespace ValleTia.InstructionTemplates
     {
       // If no parameter matches the argument name, the method returns an empty string and
       // optionalValue stays false.
-      string s=string.Empty;
+      string dataType=string.Empty;
       optionalValue = false;
       foreach (RsInstructionParameterGroup instructionParameterGroup in instructionDescription.InstructionParameterGroups)
       {
@@ -358,13 +358,13 @@ namespace ValleTia.InstructionTemplates
         {
           if (instructionParameter.Name == instructionArgument.Name)
           {
-            s = instructionParameter.DataType;
+            dataType = instructionParameter.DataType;
             optionalValue = instructionParameter.Optional;
-            return s;
+            return dataType;
           }
         }
       }
-      return s;
+      return dataType;
     }
 
     /// <summary>
@@ -513,11 +513,11 @@ namespace ValleTia.InstructionTemplates
       {
         // When the template's parent is not an action description, the description is found by
         // matching the template's own name. If there is no match, the grid stays empty.
-        foreach (RsInstructionDescription inD in task.InstructionDescriptions)
+        foreach (RsInstructionDescription taskInstructionDescription in task.InstructionDescriptions)
         {
-          if (inD.Name == instructionTemplate.Name)
+          if (taskInstructionDescription.Name == instructionTemplate.Name)
           {
-            instructionDescription = inD;
+            instructionDescription = taskInstructionDescription;
             break;
           }
         }
@@ -853,8 +853,8 @@ namespace ValleTia.InstructionTemplates
       }
 
       // check if data is valid
-      string dateType = (string)cell.Row.Tag;
-      if (TemplateValidator.IsValueValidForDataType(cell.Text, dateType))
+      string dataType = (string)cell.Row.Tag;
+      if (TemplateValidator.IsValueValidForDataType(cell.Text, dataType))
       {
         ClearCellError(cell);
         return;
@@ -862,7 +862,7 @@ namespace ValleTia.InstructionTemplates
 
       // check if name is a declaration
       Station station = (Station)ABB.Robotics.RobotStudio.Project.ActiveProject;
-      if (TemplateValidator.IsGenericData(station.ActiveTask, dateType, cell.Text))
+      if (TemplateValidator.IsGenericData(station.ActiveTask, dataType, cell.Text))
       {
         ClearCellError(cell);
         return;
