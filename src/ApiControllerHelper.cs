@@ -174,23 +174,22 @@ namespace ValleTia.InstructionTemplates
                 // example, (1,0),(2,1),(2,2) stays in that order.
                 RobSymbolParameter[] parameters = routineDatas.OfType<RobSymbolParameter>().OrderBy(p => p.AltParameterNum).OrderBy(p => p.ParameterNum).ToArray();
 
-                RobSymbol spare = allRoutines[i];
-                RobSymbol[] rob = new RobSymbol[parameters.Length + 1];
-                rob.SetValue(spare, 0);
+                RobSymbol[] routineSymbols = new RobSymbol[parameters.Length + 1];
+                routineSymbols[0] = allRoutines[i];
                 for (int j = 0; j < parameters.Length; j++)
                 {
-                    rob[j + 1] = parameters[j];
+                    routineSymbols[j + 1] = parameters[j];
                 }
 
                 // MoveExtJ is always a move instruction, because the parameter test below does not
                 // classify it. With the flag set, every routine becomes an action instruction.
                 if (!useAllInstructionsAsActionInstructions && (MayBeMoveInstruction(parameters) || String.Compare(allRoutines[i].Name, "MoveExtJ", true) == 0))
                 {
-                    moveInstructions.Add(rob);
+                    moveInstructions.Add(routineSymbols);
                 }
                 else
                 {
-                    actionInstructions.Add(rob);
+                    actionInstructions.Add(routineSymbols);
                 }
 
             }
