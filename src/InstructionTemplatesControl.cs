@@ -581,11 +581,11 @@ namespace ValleTia.InstructionTemplates
                 {
                     taskName = InstructionTemplateStrings.DEFAULT_TASK_NAME;
                 }
-                string nodeName = treeViewInstructionTemplate.SelectedNode.ImageKey;
+                string nodeImageKey = treeViewInstructionTemplate.SelectedNode.ImageKey;
                 // Action and move instruction groups both export the task's instruction
                 // descriptions; the image key is passed to the export so it can pick the right
                 // kind. Any other group node exports nothing.
-                switch (nodeName)
+                switch (nodeImageKey)
                 {
                     case "ActionInstructions":
                         instructionTemplates = m_task.InstructionDescriptions;
